@@ -6,7 +6,7 @@ using DalneNia.Services;
 using DalneNia.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using static Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page;
 
 namespace DalneNia.CalendarHelper
 {

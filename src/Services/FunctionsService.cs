@@ -325,7 +325,7 @@ namespace DalneNia.Services
 
         public async static Task SaveCalendarDayNote(CalendarDay calendarDay, INavigation navigation)
         {
-            var calendDayNote = await App.Database.GetCalendarDayNote(calendarDay);
+            var calendDayNote = await App.Database.GetCalendarDayNote(calendarDay, true);
 
             // With no stored note a new unsaved one is prepared. Its title is the day title with
             // all tags removed.

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
+using Calendar = DalneNia.Models.Calendar;
 
 namespace DalneNia.Services
 {

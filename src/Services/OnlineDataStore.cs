@@ -9,6 +9,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
+using Calendar = DalneNia.Models.Calendar;
 
 namespace DalneNia.Services
 {

@@ -4,8 +4,6 @@ using Xamarin.Forms;
 using System;
 using DalneNia.Models;
 using System.Linq;
-using Android.Service.Voice;
-using Org.Apache.Http.Conn;
 using DalneNia.DepServiceInterfaces;
 using SQLiteNetExtensions.Attributes;
 

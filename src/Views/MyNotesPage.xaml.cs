@@ -103,7 +103,8 @@ namespace DalneNia.Views
                 FontSize = (double)(Application.Current.Resources["GlobalFontSizeText"]),
                 Text = "Links in der Seitenleiste findest du alle deine abgespeicherten Notizen..." + Environment.NewLine + Environment.NewLine +
                 "Falls du einen Kalender installiert hast, kannst du neue Notizen über das Lesezeichensymbol am Ende eines jeden Kalenderblattes erstellen.",
-            }.SetAppThemeColor(Label.TextColorProperty, Color.Black, Color.White));
+            });
+            stack.Children[1].SetAppThemeColor(Label.TextColorProperty, Color.Black, Color.White);
             page.Content = stack;
             var navpage = new NavigationPage(page) {
                 Style = (Style)Application.Current.Resources["GlobalLightNavigationPage"],
