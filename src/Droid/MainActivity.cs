@@ -1,20 +1,10 @@
+using System;
 using Android.App;
 using Android.OS;
-using Android.Content.PM;
-using Android.Runtime;
-using FFImageLoading.Forms.Platform;
-using MediaManager;
-using Android;
-using Android.Content.Res;
-using Android.Graphics;
-using Xamarin.Essentials;
 using Android.Content;
-using Android.Widget;
 using DalneNia.DepServiceInterfaces;
 using DalneNia.Droid.BroadcastReceivers;
-using Android.Views;
-using DalneNia.Services;
-using Com.ViewPagerIndicator;
+using DalneNia.Droid.DepServiceClasses;
 
 namespace DalneNia.Droid
 {
@@ -62,6 +52,30 @@ namespace DalneNia.Droid
             // app launches.
             StartActivity(typeof(MainActivity));
             Finish();
+        }
+    }
+
+    [Activity(Label = "BRAVOBEX Kalender", Icon = "@drawable/icon")]
+    public class MainActivity : global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity
+    {
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
+            global::Xamarin.Forms.DependencyService.Register<ILocalNotification, LocalNotification_Droid>();
+            ScheduleCalendarUpdate();
+            LoadApplication(new App());
+        }
+
+        /// <summary>
+        /// Lets CalendarUpdateReceiver look for new calendars once a day. The request code and
+        /// target stay the same, so each start replaces the earlier alarm.
+        /// </summary>
+        private void ScheduleCalendarUpdate()
+        {
+            var pendingIntent = PendingIntent.GetBroadcast(this, 0, new Intent(this, typeof(CalendarUpdateReceiver)), PendingIntentFlags.UpdateCurrent);
+            var alarmManager = (AlarmManager)GetSystemService("alarm");
+            alarmManager.SetInexactRepeating(AlarmType.RtcWakeup, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + AlarmManager.IntervalDay, AlarmManager.IntervalDay, pendingIntent);
         }
     }
 }

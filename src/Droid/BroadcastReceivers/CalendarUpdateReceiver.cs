@@ -14,7 +14,7 @@ namespace DalneNia.Droid.BroadcastReceivers
         public override async void OnReceive(Context context, Intent intent)
         {
             UpdateService service = new UpdateService();
-            await service.UpdateAll(fromBackground: true);
+            await service.UpdateAll(showResultNotification: true);
         }
     }
 }
