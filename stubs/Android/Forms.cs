@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -28,6 +29,7 @@ namespace Xamarin.Forms
             if (initialized)
                 return;
             initialized = true;
+            HttpRequests.Watch();
             Device.PlatformServices = new Platform.Android.PlatformServices();
             Device.Info = new Platform.Android.StandInDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
@@ -60,19 +62,49 @@ namespace Xamarin.Forms
 
         public static void Post(Action action) => queue.Add(action);
 
-        /// <summary>Runs posted work until none has come for quietMilliseconds, or until done() holds.</summary>
+        /// <summary>
+        /// Runs posted work until the app is quiet: nothing posted for quietMilliseconds, no HTTP request
+        /// open and no background work done meanwhile. With done, runs until done() holds.
+        /// </summary>
         public static void RunUntilIdle(int quietMilliseconds = 500, Func<bool> done = null, int timeoutMilliseconds = 30000)
         {
             Attach();
             var end = DateTime.UtcNow.AddMilliseconds(timeoutMilliseconds);
             while (DateTime.UtcNow < end && !(done?.Invoke() ?? false))
             {
+                var backgroundWork = ThreadPool.CompletedWorkItemCount;
                 if (queue.TryTake(out var action, done == null ? quietMilliseconds : 50))
                     action();
-                else if (done == null)
+                else if (done == null && HttpRequests.Open == 0 && ThreadPool.CompletedWorkItemCount == backgroundWork)
                     return;
             }
         }
+    }
+
+    /// <summary>Counts the app's open HTTP requests, from HttpClient's diagnostic events.</summary>
+    class HttpRequests : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    {
+        static int open;
+
+        public static int Open => open;
+
+        public static void Watch() => DiagnosticListener.AllListeners.Subscribe(new HttpRequests());
+
+        public void OnNext(DiagnosticListener listener)
+        {
+            if (listener.Name == "HttpHandlerDiagnosticListener")
+                listener.Subscribe(this);
+        }
+
+        public void OnNext(KeyValuePair<string, object> e)
+        {
+            if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref open);
+            if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref open);
+        }
+
+        public void OnCompleted() { }
+
+        public void OnError(Exception error) { }
     }
 }
 
@@ -167,7 +199,7 @@ namespace Xamarin.Forms.Platform.Android
 
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => client.GetStreamAsync(uri, cancellationToken);
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AppStorage();
 
         public void OpenUriAction(Uri uri) => Console.WriteLine("[open] " + uri);
 
@@ -184,6 +216,24 @@ namespace Xamarin.Forms.Platform.Android
         public void QuitApplication() => throw new NotSupportedException();
 
         public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(new Size(0, 0));
+    }
+
+    /// <summary>The app's storage (the image cache of Forms), under LocalApplicationData.</summary>
+    class AppStorage : IIsolatedStorageFile
+    {
+        static string PathOf(string path) => System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(PathOf(path)));
+
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(PathOf(path)));
+
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(PathOf(path)));
+
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(PathOf(path))));
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(PathOf(path), mode, access, share));
     }
 
     /// <summary>Animation frames every 16 ms, on the main loop.</summary>

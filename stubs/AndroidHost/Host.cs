@@ -44,6 +44,8 @@ namespace AndroidHost
         /// <summary>Starts the activity whose [Activity] says MainLauncher = true, as Android does, and returns the screen.</summary>
         public static string Launch()
         {
+            // The stand-in device is set to German, as the app's users' are.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             MainLoop.Attach();
             var launcher = app.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             Android.App.Application.Context.StartActivity(launcher);
@@ -156,7 +158,7 @@ namespace AndroidHost
             if (Screen.Dialogs.TryPeek(out var dialog))
             {
                 if (dialog is Xamarin.Forms.Internals.AlertArguments alert)
-                    lines.Add($"[alert] {alert.Title}: {alert.Message} [{alert.Accept}]" + (alert.Cancel != null ? $" [{alert.Cancel}]" : ""));
+                    lines.Add($"[alert] {alert.Title}: {alert.Message} " + string.Join(" ", new[] { alert.Accept, alert.Cancel }.Where(b => b != null).Select(b => "[" + b + "]")));
                 else if (dialog is Xamarin.Forms.Internals.ActionSheetArguments sheet)
                     lines.Add($"[action sheet] {sheet.Title} " + string.Join(" ", sheet.Buttons.Concat(new[] { sheet.Cancel }).Where(b => b != null).Select(b => "[" + b + "]")));
             }
@@ -294,7 +296,8 @@ namespace AndroidHost
             {
                 if (dialog is Xamarin.Forms.Internals.AlertArguments alert)
                 {
-                    targets.Add(new Target { Text = alert.Accept, Act = () => { Screen.Dialogs.TryDequeue(out _); alert.SetResult(true); } });
+                    if (alert.Accept != null)
+                        targets.Add(new Target { Text = alert.Accept, Act = () => { Screen.Dialogs.TryDequeue(out _); alert.SetResult(true); } });
                     if (alert.Cancel != null)
                         targets.Add(new Target { Text = alert.Cancel, Act = () => { Screen.Dialogs.TryDequeue(out _); alert.SetResult(false); } });
                 }
