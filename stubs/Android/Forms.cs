@@ -64,7 +64,7 @@ namespace Xamarin.Forms
 
         /// <summary>
         /// Runs posted work until the app is quiet: nothing posted for quietMilliseconds, no HTTP request
-        /// open and no background work done meanwhile. With done, runs until done() holds.
+        /// open and no background work waiting. With done, runs until done() holds.
         /// </summary>
         public static void RunUntilIdle(int quietMilliseconds = 500, Func<bool> done = null, int timeoutMilliseconds = 30000)
         {
@@ -72,10 +72,9 @@ namespace Xamarin.Forms
             var end = DateTime.UtcNow.AddMilliseconds(timeoutMilliseconds);
             while (DateTime.UtcNow < end && !(done?.Invoke() ?? false))
             {
-                var backgroundWork = ThreadPool.CompletedWorkItemCount;
                 if (queue.TryTake(out var action, done == null ? quietMilliseconds : 50))
                     action();
-                else if (done == null && HttpRequests.Open == 0 && ThreadPool.CompletedWorkItemCount == backgroundWork)
+                else if (done == null && HttpRequests.Open == 0 && ThreadPool.PendingWorkItemCount == 0)
                     return;
             }
         }

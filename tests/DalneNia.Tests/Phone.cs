@@ -67,6 +67,7 @@ namespace DalneNia.Tests
             using (var db = new SQLiteConnection(DatabasePath))
                 foreach (var table in new[] { "Product", "MyFile", "Calendar", "CalendarDay", "CalendarImageSet", "ProductPurchase", "CalendarDayNote" })
                     db.Execute($"DELETE FROM \"{table}\"");
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             install?.Invoke();
             Output.GetStringBuilder().Clear();
             return Host.Launch();
