@@ -43,11 +43,10 @@ namespace DalneNia.Views
 
         async void Toggle_Clicked(object sender, EventArgs e)
         {
-            // The first Toggled event is skipped, on the assumption that it fires when OnAppearing
-            // loads the stored value rather than from a user tap, so reminders are not rescheduled
-            // just by opening the page. The guard is per page instance, so a later appearance that
-            // changes the value is treated as a user toggle.
-            if (!isFirstStart)
+            // The first Toggled event is skipped when it only brings the stored value in from
+            // OnAppearing, so reminders are not rescheduled just by opening the page; a first tap
+            // that changes the stored value counts. Later toggles always count.
+            if (!isFirstStart || viewModel.NotificStatus != Preferences.Get(Constants.Sett_NotificStatus, true))
             {
                 viewModel.IsBusy = true;
                 Preferences.Set(Constants.Sett_NotificStatus, viewModel.NotificStatus);
@@ -69,9 +68,8 @@ namespace DalneNia.Views
 
         void Toggle_OpenRefsExtern_Clicked(object sender, EventArgs e)
         {
-            // The first event is skipped, as in Toggle_Clicked, so loading the stored value is not
-            // written back as a user change.
-            if (!isFirstStartRefsToggle)
+            // The first event is skipped when it only loads the stored value, as in Toggle_Clicked.
+            if (!isFirstStartRefsToggle || viewModel.OpenRefsExtern != Preferences.Get(Constants.Sett_OpenRefsExternStatus, true))
             {
                 Preferences.Set(Constants.Sett_OpenRefsExternStatus, viewModel.OpenRefsExtern);
             }

@@ -271,6 +271,11 @@ namespace Android.App
         public void SetWindow(AlarmType type, long windowStartMillis, long windowLengthMillis, PendingIntent operation) =>
             Add(new Alarm { TriggerAtMillis = windowStartMillis, Operation = operation });
 
+        public void Cancel(PendingIntent operation)
+        {
+            lock (alarms) alarms.RemoveAll(a => a.Operation.SameAs(operation));
+        }
+
         public void SetInexactRepeating(AlarmType type, long triggerAtMillis, long intervalMillis, PendingIntent operation) =>
             Add(new Alarm { TriggerAtMillis = triggerAtMillis, IntervalMillis = intervalMillis, Operation = operation });
 

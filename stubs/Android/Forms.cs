@@ -137,7 +137,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 pages.Add(page);
                 page = page is IPageContainer<Page> container ? container.CurrentPage
-                    : page is FlyoutPage flyout ? flyout.Detail
+                    : page is FlyoutPage flyout ? (flyout.IsPresented ? flyout.Flyout : flyout.Detail)
                     : null;
             }
             return pages;

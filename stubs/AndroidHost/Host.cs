@@ -47,9 +47,13 @@ namespace AndroidHost
             // The stand-in device is set to German, as the app's users' are.
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             MainLoop.Attach();
+            Screen.Dialogs.Clear();
             var launcher = app.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             Android.App.Application.Context.StartActivity(launcher);
-            return Settle();
+            var screen = Settle();
+            // A modal page gets its renderer when it is pushed, so its pickers can open at once.
+            Screen.Application.ModalPushed += (sender, e) => WatchPickers(e.Modal);
+            return screen;
         }
 
         public static string Execute(string command)
@@ -206,12 +210,13 @@ namespace AndroidHost
         static string LabelText(Label label) =>
             Readable(label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text);
 
-        static IEnumerable<TapGestureRecognizer> Taps(Element element)
+        /// <summary>The nearest view, from the element up, that has a tap gesture.</summary>
+        static View Tappable(Element element)
         {
             for (var e = element; e != null && !(e is Page); e = e.Parent)
                 if (e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
-                    return view.GestureRecognizers.OfType<TapGestureRecognizer>().Select(t => { t.BindingContext = view; return t; });
-            return Enumerable.Empty<TapGestureRecognizer>();
+                    return view;
+            return null;
         }
 
         /// <summary>Writes the visible elements as lines and collects what can be tapped, in screen order.</summary>
@@ -235,9 +240,9 @@ namespace AndroidHost
                         if (label.FormattedText != null)
                             foreach (var span in label.FormattedText.Spans.Where(s => s.GestureRecognizers.OfType<TapGestureRecognizer>().Any()))
                                 targets.Add(new Target { Text = Readable(span.Text), Act = () => span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList().ForEach(t => t.SendTapped(label)) });
-                        var taps = Taps(label).ToList();
-                        if (taps.Any())
-                            targets.Add(new Target { Text = text, Act = () => taps.ForEach(t => t.SendTapped((View)t.BindingContext)) });
+                        var tappable = Tappable(label);
+                        if (tappable != null)
+                            targets.Add(new Target { Text = text, Act = () => tappable.GestureRecognizers.OfType<TapGestureRecognizer>().ToList().ForEach(t => t.SendTapped(tappable)) });
                     }
                     return;
                 case Button button:

@@ -47,13 +47,11 @@ namespace SQLiteNetExtensionsAsync.Extensions
 
         public static Task InsertOrReplaceAllWithChildrenAsync(this SQLiteAsyncConnection connection, IEnumerable elements)
         {
+            // No transaction of its own: the app's transactions run on the same shared connection.
             return Relations.Run(connection, conn =>
             {
-                conn.RunInTransaction(() =>
-                {
-                    foreach (var element in elements)
-                        Relations.WriteWithChildren(conn, element, new HashSet<Type>());
-                });
+                foreach (var element in elements)
+                    Relations.WriteWithChildren(conn, element, new HashSet<Type>());
                 return true;
             });
         }

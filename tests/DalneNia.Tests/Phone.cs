@@ -48,7 +48,7 @@ namespace DalneNia.Tests
                 ["CalendarImageSet"] = JsonNode.Parse(@"[{""calendarId"":2,""myFileId"":2}]"),
                 ["SampleDays"] = JsonNode.Parse(@"{""a"":[{""scripture"":""<p>Der Herr ist mein Hirte.</p>"",""reference"":""Ps 23,1"",""title"":""<p>Ein guter Hirte</p>"",""text"":""<p>Er <b>kennt</b> dich.</p>"",""daily_reading"":""Ps 23 · Joh 10,11-16""}]}"),
             }.ToJsonString());
-            service = ApiServer.CalendarService.Create(new[] { "--urls", "http://127.0.0.1:0" }, data);
+            service = ApiServer.CalendarService.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" }, data);
             service.StartAsync().Wait();
             var url = service.Urls.First();
             Host.ApplySettings(url, url);
@@ -85,6 +85,13 @@ namespace DalneNia.Tests
             }).ToList();
             App.Database.DeleteAndInsertCalendarDaysTransAsync(days, id).Wait();
             App.Database.DeleteAndInsertPurchaseAsync(new Models.ProductPurchase { product_id = 2, purchaseId = "p1" }).Wait();
+        }
+
+        /// <summary>The days of a calendar that the app's database holds, as committed.</summary>
+        public static int StoredDays(int calendarId)
+        {
+            using (var db = new SQLiteConnection(DatabasePath))
+                return db.ExecuteScalar<int>("SELECT COUNT(*) FROM CalendarDay WHERE calendar_id = ?", calendarId);
         }
 
         public static string Do(string command) => Host.Execute(command);
