@@ -77,11 +77,12 @@ namespace DalneNia.Droid.DepServiceClasses
         {
             ((NotificationManager)Android.App.Application.Context.GetSystemService("notification")).CancelAll();
             // The pending reminders' alarms, whose request codes are the days of the year, are cancelled too.
+            using (Intent intent = new Intent(Android.App.Application.Context, typeof(NotificationReceiver)))
             using (AlarmManager alarmManager = (AlarmManager)Android.App.Application.Context.GetSystemService("alarm"))
             {
                 for (int id = 1; id <= 366; id++)
                 {
-                    alarmManager.Cancel(PendingIntent.GetBroadcast(Android.App.Application.Context, id, new Intent(Android.App.Application.Context, typeof(NotificationReceiver)), PendingIntentFlags.UpdateCurrent));
+                    alarmManager.Cancel(PendingIntent.GetBroadcast(Android.App.Application.Context, id, intent, PendingIntentFlags.UpdateCurrent));
                 }
             }
         }
