@@ -65,9 +65,7 @@ namespace DalneNia.Tests
         public void BackgroundUpdateStoresNewCalendarsAndNotifies()
         {
             Phone.Launch();
-            var update = Host.Alarms.Alarms.First(a => a.Operation.Intent.Target.Name == "CalendarUpdateReceiver");
-            update.Operation.Send();
-            Host.Settle();
+            RunUpdateReceiver();
 
             Assert.Equal(new[] { 2, 3 }, App.Database.GetCalendarsWithChildrenAsync().Result.Select(c => c.id).OrderBy(i => i));
             Assert.Contains("Jetzt installieren und offline lesen", Phone.Do("alarms"));
@@ -84,10 +82,16 @@ namespace DalneNia.Tests
             public Task<Models.CalendarDay> GetFreeCalendarDayAsync(bool forceRefresh = false) => online.GetFreeCalendarDayAsync(forceRefresh);
         }
 
-        static string UpdateAndReadToday()
+        /// <summary>Delivers the daily update alarm alone, as its time coming would, and waits until the app is quiet.</summary>
+        static void RunUpdateReceiver()
         {
             Host.Alarms.Alarms.First(a => a.Operation.Intent.Target.Name == "CalendarUpdateReceiver").Operation.Send();
             Host.Settle();
+        }
+
+        static string UpdateAndReadToday()
+        {
+            RunUpdateReceiver();
             return Task.Run(() => App.Database.GetCalendarDayAndChildrenWhereCalendarAsync(2, DateTime.Today)).Result.title;
         }
 
