@@ -225,7 +225,9 @@ namespace DalneNia.Tests
             Assert.Contains("[alert] Aktualisierung?", Phone.Do("tap Öffnen"));
             Phone.Do("tap Ja");
             Host.Settle(() => Phone.StoredDays(2) > 0);
-            Assert.Contains("Ein guter Hirte", Phone.Do("tap Öffnen"));
+            // The calendar lists reload after the update, so the opened view may fill late.
+            Phone.Do("tap Öffnen");
+            Assert.Contains("Ein guter Hirte", Host.WaitFor("Ein guter Hirte"));
         }
 
         [Fact]
