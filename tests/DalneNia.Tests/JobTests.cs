@@ -82,16 +82,18 @@ namespace DalneNia.Tests
             public Task<Models.CalendarDay> GetFreeCalendarDayAsync(bool forceRefresh = false) => online.GetFreeCalendarDayAsync(forceRefresh);
         }
 
-        /// <summary>Delivers the daily update alarm alone, as its time coming would, and waits until the app is quiet.</summary>
-        static void RunUpdateReceiver()
+        /// <summary>Delivers the daily update alarm alone, as its time coming would, and waits until the app is quiet or done holds.</summary>
+        static void RunUpdateReceiver(Func<bool> done = null)
         {
             Host.Alarms.Alarms.First(a => a.Operation.Intent.Target.Name == "CalendarUpdateReceiver").Operation.Send();
-            Host.Settle();
+            Host.Settle(done);
         }
 
-        static string UpdateAndReadToday()
+        static int StoredVersion() => Task.Run(() => App.Database.GetCalendarsWithChildrenAsync()).Result.First(c => c.id == 2).version;
+
+        static string UpdateAndReadToday(Func<bool> done = null)
         {
-            RunUpdateReceiver();
+            RunUpdateReceiver(done);
             return Task.Run(() => App.Database.GetCalendarDayAndChildrenWhereCalendarAsync(2, DateTime.Today)).Result.title;
         }
 
@@ -122,8 +124,8 @@ namespace DalneNia.Tests
                 Xamarin.Forms.DependencyService.Register<IDataStore, OnlineDataStore>();
             }
 
-            Assert.Equal("<p>Ein guter Hirte</p>", UpdateAndReadToday());
-            Assert.Equal(2, App.Database.GetCalendarsWithChildrenAsync().Result.First(c => c.id == 2).version);
+            Assert.Equal("<p>Ein guter Hirte</p>", UpdateAndReadToday(() => StoredVersion() == 2));
+            Assert.Equal(2, StoredVersion());
         }
 
         [Fact]
