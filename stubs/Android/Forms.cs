@@ -26,6 +26,10 @@ namespace Xamarin.Forms
         public static void Init(Context activity, Bundle bundle)
         {
             MainLoop.Attach();
+            // A launch starts as a new process does: no page of an earlier launch still answers messages.
+            typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Forms), Page.AlertSignalName, (page, args) => Platform.Android.Screen.Dialogs.Enqueue(args));
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(typeof(Forms), Page.ActionSheetSignalName, (page, args) => Platform.Android.Screen.Dialogs.Enqueue(args));
             if (initialized)
                 return;
             initialized = true;
@@ -34,8 +38,6 @@ namespace Xamarin.Forms
             Device.Info = new Platform.Android.StandInDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.Register<ISystemResourcesProvider, Platform.Android.SystemResourcesProvider>();
-            MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Forms), Page.AlertSignalName, (page, args) => Platform.Android.Screen.Dialogs.Enqueue(args));
-            MessagingCenter.Subscribe<Page, ActionSheetArguments>(typeof(Forms), Page.ActionSheetSignalName, (page, args) => Platform.Android.Screen.Dialogs.Enqueue(args));
         }
     }
 

@@ -227,7 +227,7 @@ namespace DalneNia.Tests
             Assert.Contains("[alert] Aktualisierung?", Phone.Do("tap Öffnen"));
             Phone.Do("tap Ja");
             Host.Settle(() => Phone.StoredDays(2) > 0);
-            // The calendar lists reload after the update, so the opened view may fill late.
+            // The sheets are read in the background, so the opened view may fill after the screen has settled.
             Phone.Do("tap Öffnen");
             Assert.Contains("Ein guter Hirte", Host.WaitFor("Ein guter Hirte"));
         }
