@@ -38,8 +38,10 @@ namespace DalneNia.Views
 
         async void SwitchCell_OnChanged(object sender, ToggledEventArgs e)
         {
-            // Binding sets each switch's initial state before the page appears and raises
-            // OnChanged; those events are ignored so loading does not rewrite the home calendars.
+            // Binding raises OnChanged as it sets each switch's stored state, also after the page
+            // has appeared, since the calendars load asynchronously; events before it appears and
+            // events that only match the stored choice are ignored so loading does not rewrite
+            // the home calendars.
             if (!_isAppeared)
             {
                 return;
@@ -56,6 +58,10 @@ namespace DalneNia.Views
 
             SwitchCell cell = (SwitchCell)sender;
             Models.Calendar c = (Models.Calendar)cell.BindingContext;
+            if (e.Value == FunctionsService.GetHomeCalendarIds().Contains(c.id))
+            {
+                return;
+            }
 
             bool success = FunctionsService.ChangeHomeCalendarId(c.id, e.Value);
             if (!success)

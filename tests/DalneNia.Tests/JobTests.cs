@@ -276,7 +276,7 @@ namespace DalneNia.Tests
         [Fact]
         public void MoreMenuButtonsReachTheDevice()
         {
-            Phone.Launch(() => Phone.InstallPurchased());
+            Phone.Launch(() => { Phone.InstallPurchased(); Phone.InstallPurchased(4); Phone.InstallPurchased(5); });
             var more = Phone.Do("tap Mehr");
             Assert.Contains("Version 1.0 (1)", more);
             Assert.Contains("Dein Gerät: ", more);
@@ -296,6 +296,15 @@ namespace DalneNia.Tests
             Assert.Contains("- Lichtblicke (on)", Phone.Do("tap Lichtblicke"));
             Phone.Do("tap Anwenden");
             Assert.Equal(new[] { 2 }, FunctionsService.GetHomeCalendarIds());
+
+            // Opening the page with three chosen changes nothing; a tap still switches one off.
+            Preferences.Set(Constants.Sett_HomeCalendarIds, "2,4,5");
+            var chosen = Phone.Do("tap Kalender für Heute");
+            Assert.DoesNotContain("[alert]", chosen);
+            Assert.Equal(3, chosen.Split("(on)").Length - 1);
+            Assert.Equal("2,4,5", Preferences.Get(Constants.Sett_HomeCalendarIds, ""));
+            Phone.Do("tap Lichtblicke");
+            Assert.Equal(new[] { 4, 5 }, FunctionsService.GetHomeCalendarIds());
         }
     }
 }
