@@ -70,8 +70,8 @@ namespace DalneNia.Views
         {
             var now = DateTime.Now;
             // Opens today's month and day inside the calendar's year. For year 2024 on 5 March,
-            // the date is 2024-03-05.
-            var date = new DateTime(viewModel.Calendar.year, now.Month, now.Day);
+            // the date is 2024-03-05; 29 February becomes 28 February in a year without it.
+            var date = new DateTime(viewModel.Calendar.year, now.Month, Math.Min(now.Day, DateTime.DaysInMonth(viewModel.Calendar.year, now.Month)));
 
             var result = await HandleCalendarHelper.OpenCalendarPushAsync(this, viewModel.Calendar, date, false);
 

@@ -50,8 +50,8 @@ namespace DalneNia.Views
         {
             base.OnBindingContextChanged();
 
-            // Binding context is null when the view is detached; nothing is cleared here, so
-            // generated text views stay in StackL until the view is rebuilt.
+            // Binding context is null when the view is detached. The text views of an earlier day
+            // are removed before a recycled view gets the new day's.
             if (BindingContext != null)
             {
                 var calendarItem = (CalendarDay)BindingContext;
@@ -65,6 +65,7 @@ namespace DalneNia.Views
                 Year.Text = date.ToString("yyyy");
 
                 var v = UISheetGenerator.GetViewList(calendarItem, null);
+                StackL.Children.Clear();
                 foreach (var item in v)
                 {
                     item.GestureRecognizers.Add(textTap);

@@ -199,6 +199,12 @@ namespace DalneNia.Tests
             Phone.Do("swipe right");
             Assert.Contains("Blatt 59", Phone.Do("swipe right"));
             Assert.Contains("Blatt 58", Phone.Do("swipe right"));
+            // A sheet view that the carousel recycles for another day shows that day alone.
+            var carousel = (CarouselView.FormsPlugin.Abstractions.CarouselViewControl)Xamarin.Forms.Platform.Android.Screen.ShownPages().Last().FindByName("Carousel");
+            carousel.Content.BindingContext = Task.Run(() => App.Database.GetCalendarDayAndChildrenWhereCalendarAsync(2, new DateTime(Phone.Year, 3, 10))).Result;
+            var recycled = Host.Settle();
+            Assert.Contains($"Blatt {new DateTime(Phone.Year, 3, 10).DayOfYear}", recycled);
+            Assert.DoesNotContain("Blatt 58", recycled);
 
             Assert.Contains("tabs: [Heute]", Phone.Do("tap Schließen"));
             Assert.DoesNotContain("Wertvolle Tipps", Phone.Do("tap nächster Tag"));
