@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using DalneNia.CalendarHelper;
 using DalneNia.Models;
@@ -17,6 +18,7 @@ namespace DalneNia.Views
     public partial class CalendarDetailPage : ContentPage
     {
         CalendarDetailViewModel viewModel;
+        CancellationTokenSource imageRotation = new CancellationTokenSource();
 
         public CalendarDetailPage(Calendar calendar)
         {
@@ -29,16 +31,23 @@ namespace DalneNia.Views
 
             // Check purchase state
             _ = Task.Run(viewModel.UpdateCalendarPurchaseState);
-            // Starts an endless rotation. Each call waits the given delay, advances the carousel
-            // and calls itself again. Any exception ends the loop, since the catch does not
-            // recurse.
-            _ = ShowImageAfter(5000);
+            // Starts the rotation, which runs while the page is shown. Each call waits the given
+            // delay, advances the carousel and starts the next call. Any exception ends the loop,
+            // since the catch does not recurse.
+            _ = ShowImageAfter(5000, imageRotation.Token);
             AddScrollListener();
         }
 
         protected override void OnAppearing()
         {
             base.OnAppearing();
+
+            // The rotation stopped when the page was left starts again.
+            if (imageRotation.IsCancellationRequested)
+            {
+                imageRotation = new CancellationTokenSource();
+                _ = ShowImageAfter(5000, imageRotation.Token);
+            }
 
             // TopicsStackL always holds its "Themenbeispiele" header label. A count of one or less
             // means no topics have been added yet, so coming back to the page does not add them
@@ -51,8 +60,9 @@ namespace DalneNia.Views
 
         protected override void OnDisappearing()
         {
-            // Stops running carousel animations when the page is left.
+            // Stops running carousel animations and the image rotation when the page is left.
             ImagesCarousel.CancelAnimations();
+            imageRotation.Cancel();
             base.OnDisappearing();
         }
 
@@ -185,9 +195,13 @@ namespace DalneNia.Views
 
         }
 
-        private async Task ShowImageAfter(int duration)
+        private async Task ShowImageAfter(int duration, CancellationToken token)
         {
             await Task.Delay(duration);
+            if (token.IsCancellationRequested)
+            {
+                return;
+            }
 
             try
             {
@@ -195,12 +209,12 @@ namespace DalneNia.Views
                 if (viewModel.Calendar.imageSet.Count > currentPos+1)
                 {
                     ImagesCarousel.Position = currentPos + 1;
-                    await ShowImageAfter(duration);
+                    _ = ShowImageAfter(duration, token);
                 }
                 else
                 {
                     ImagesCarousel.Position = 0; //  scroll back to first image
-                    await ShowImageAfter(duration);
+                    _ = ShowImageAfter(duration, token);
                 }
             }
             catch (Exception ex)

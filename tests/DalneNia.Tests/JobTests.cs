@@ -37,6 +37,17 @@ namespace DalneNia.Tests
             Phone.Do("tap Alles klar!");
 
             Assert.Contains("1. Ein guter Hirte", Phone.Do("tap Lichtblicke"));
+            // The images rotate while the details are shown and stop when they are left.
+            var images = (CarouselView.FormsPlugin.Abstractions.CarouselViewControl)Xamarin.Forms.Platform.Android.Screen.ShownPages().Last().FindByName("ImagesCarousel");
+            System.Threading.Thread.Sleep(5500);
+            Host.Settle();
+            Assert.Equal(1, images.Position);
+            Phone.Do("back");
+            System.Threading.Thread.Sleep(5500);
+            Host.Settle();
+            Assert.Equal(1, images.Position);
+
+            Phone.Do("tap Lichtblicke");
             Assert.Contains("[alert] Abbruch: Der Kauf wurde abgebrochen. Status: Canceled", Phone.Do("tap Kalender kaufen"));
             Phone.Do("tap OK");
             Assert.Contains("[alert] Sorry, da stimmt was nicht", Phone.Do("tap Schon gekauft?"));

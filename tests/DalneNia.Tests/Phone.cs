@@ -45,7 +45,7 @@ namespace DalneNia.Tests
                 ["Calendar"] = JsonNode.Parse($@"[{{""id"":1,""year"":{Year},""product_id"":1,""version"":1,""isOneFree"":true,""days"":""a""}},
                     {{""id"":2,""year"":{Year},""product_id"":2,""version"":2,""days"":""a""}},
                     {{""id"":3,""year"":{Year - 1},""product_id"":3,""version"":1,""days"":""a""}}]"),
-                ["CalendarImageSet"] = JsonNode.Parse(@"[{""calendarId"":2,""myFileId"":2}]"),
+                ["CalendarImageSet"] = JsonNode.Parse(@"[{""calendarId"":2,""myFileId"":2},{""calendarId"":2,""myFileId"":1}]"),
                 ["SampleDays"] = JsonNode.Parse(@"{""a"":[{""scripture"":""<p>Der Herr ist mein Hirte.</p>"",""reference"":""Ps 23,1"",""title"":""<p>Ein guter Hirte</p>"",""text"":""<p>Er <b>kennt</b> dich.</p>"",""daily_reading"":""Ps 23 · Joh 10,11-16""}]}"),
             }.ToJsonString());
             service = ApiServer.CalendarService.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" }, data);
