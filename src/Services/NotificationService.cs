@@ -48,7 +48,7 @@ namespace DalneNia.Services
                         }
 
                         // Main Text
-                        String text = Regex.Replace(calFirst.text, "<.*?>", " ").Trim();
+                        String text = Regex.Replace(calFirst.text ?? String.Empty, "<.*?>", " ").Trim();
                         DependencyService.Get<ILocalNotification>().Show(title, text, "Tägliche Lese", dateStart, dateStartInt);
                     }
                     dateStart = dateStart.AddDays(1);

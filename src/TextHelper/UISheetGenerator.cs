@@ -266,7 +266,7 @@ namespace DalneNia.TextHelper
             // lazy query is still running could change document.All during enumeration.
             IEnumerable<IElement> brTags = document.All.Where(m => {
                 return m.LocalName == "br";
-            });
+            }).ToList();
             foreach (var brTag in brTags) {
                 var replacement = document.CreateTextNode(Environment.NewLine);
                 // Each br becomes a newline text node, so the line break survives as "#text" in

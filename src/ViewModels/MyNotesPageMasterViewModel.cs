@@ -27,6 +27,8 @@ namespace DalneNia.ViewModels
         private async Task LoadAllNotes()
         {
             var notes = await App.Database.GetAllCalendarDayNotes();
+            // Cleared again after the read, so a load that overlaps another adds its notes once.
+            NoteList.Clear();
             foreach (var note in notes)
             {
                 NoteList.Add(note);

@@ -22,6 +22,8 @@ namespace DalneNia.Views
         /// </summary>
         private static readonly int DefaultPadding = Device.Idiom == TargetIdiom.Phone ? 15 : 60;
 
+        static readonly Random random = new Random();
+
         SheetHomeViewModel viewModel;
         TapGestureRecognizer textTap;
         SwipeGestureRecognizer sheetSwipe;
@@ -123,8 +125,9 @@ namespace DalneNia.Views
 
                 var lastCalc = DateTime.Parse(viewModel.CalendarDays.First().date);
 
-                // Only the day of the month is compared. Month and year are not part of the check.
-                if (today.Day != lastCalc.Day)
+                // Day and month are compared. The year is not, since a sheet carries its
+                // calendar's year.
+                if (today.Day != lastCalc.Day || today.Month != lastCalc.Month)
                 {
                     await viewModel.ReloadCalendarDaysAsync();
                     AddSheets(isFirst);
@@ -597,8 +600,6 @@ namespace DalneNia.Views
         /// </summary>
         public static string GetRandomCalendarImageUrl(Calendar calendar)
         {
-            var random = new Random();
-
             if (calendar.imageSet != null && calendar.imageSet.Count > 0)
             {
                 // Next(count) yields 0 to count−1, so the index is always valid for a non-empty
