@@ -8,36 +8,6 @@ using DalneNia.Droid.DepServiceClasses;
 
 namespace DalneNia.Droid
 {
-    public partial class Resource
-    {
-        public partial class Styleable
-        {
-            Styleable()
-            {
-            }
-        }
-
-        public class Xml
-        {
-            public const int image_share_filepaths = 2131886080;
-
-            public const int xamarin_essentials_fileprovider_file_paths = 2131886081;
-
-            /// <summary>
-            /// Runs before any member is read, so the ids can be remapped at runtime before first
-            /// use.
-            /// </summary>
-            static Xml()
-            {
-                global::Android.Runtime.ResourceIdManager.UpdateIdValues();
-            }
-
-            private Xml()
-            {
-            }
-        }
-    }
-
     /// <summary>
     /// NoHistory keeps this splash off the back stack, so Back from MainActivity does not return to
     /// it.

@@ -89,6 +89,33 @@ namespace DalneNia.Droid {
 			}
 		}
 		
+		public partial class Styleable
+		{
+			Styleable()
+			{
+			}
+		}
+
+		public class Xml
+		{
+			public const int image_share_filepaths = 2131886080;
+
+			public const int xamarin_essentials_fileprovider_file_paths = 2131886081;
+
+			/// <summary>
+			/// Runs before any member is read, so the ids can be remapped at runtime before first
+			/// use.
+			/// </summary>
+			static Xml()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+
+			private Xml()
+			{
+			}
+		}
+		
 		public partial class Style
 		{
 			static Style() {
