@@ -72,7 +72,7 @@ namespace DalneNia.Views
 
             // Recomputed on every size change, such as rotation, because both the safe-area insets
             // and the carousel height depend on the current size.
-            SetSaveBoarders();
+            SetSafeBorders();
             SetContentHeight();
         }
 
@@ -265,9 +265,9 @@ namespace DalneNia.Views
                 if(e.ScrollY < 300)
                 {
                     // fade image
-                    var op = 1-(e.ScrollY/80);
-                    if (op < 0.3) op = .3;
-                    ImagesCarousel.Opacity = op;
+                    var opacity = 1-(e.ScrollY/80);
+                    if (opacity < 0.3) opacity = .3;
+                    ImagesCarousel.Opacity = opacity;
                 }
             };
         }
@@ -280,7 +280,7 @@ namespace DalneNia.Views
             ContentStackL.Padding = new Thickness(0,h,0,0);
         }
 
-        public void SetSaveBoarders()
+        public void SetSafeBorders()
         {
             var margin = 15;
             var result = new Thickness(margin);

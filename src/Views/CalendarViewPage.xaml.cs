@@ -112,7 +112,6 @@ namespace DalneNia.Views
 
             if (_showDatePicker)
             {
-                DateTime currentDate = viewModel.CalendarDate;
                 ShowDatePicker(viewModel.CalendarDate);            
             }
 
@@ -168,7 +167,7 @@ namespace DalneNia.Views
             // for the new size; both assignments are needed, since setting Horizontal alone is no
             // change.
             Carousel.Orientation = CarouselViewOrientation.Vertical;
-            (Carousel.Orientation) = CarouselViewOrientation.Horizontal;
+            Carousel.Orientation = CarouselViewOrientation.Horizontal;
         }
 
         private async Task SetNewDateAsync(DateTime date)

@@ -51,7 +51,7 @@ namespace DalneNia.Views
           base.OnSizeAllocated(width, height);
           // Safe area insets can change with size or rotation, so the side margins are recomputed
           // on every allocation.
-          SetSaveBoarders();
+          SetSafeBorders();
       }
 
       async void OnItemSelected(object sender, SelectedItemChangedEventArgs args)
@@ -118,7 +118,7 @@ namespace DalneNia.Views
             var success = await DisplayAlert("Rückblick", message, String.Format("Für {0} € sichern", calendar.product?.price), "Alles klar!");
             // DisplayAlert returns true for the accept button, which offers the purchase and leads
             // to the detail page.
-            if (true == success)
+            if (success)
             {
                 CalendarDetailPage calendarDetailsPage = new CalendarDetailPage(calendar);
                 await Navigation.PushAsync(calendarDetailsPage);
@@ -141,7 +141,7 @@ namespace DalneNia.Views
                 Console.WriteLine("Gekauft: " + purchase.ProductId);
         }
 
-      public void SetSaveBoarders()
+      public void SetSafeBorders()
       {
           Thickness padding = new Thickness(0);
 

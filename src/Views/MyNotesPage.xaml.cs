@@ -100,7 +100,7 @@ namespace DalneNia.Views
                 HorizontalOptions = LayoutOptions.Center,
             });
             stack.Children.Add(new Label {
-                FontSize = (double)(Application.Current.Resources["GlobalFontSizeText"]),
+                FontSize = (double)Application.Current.Resources["GlobalFontSizeText"],
                 Text = "Links in der Seitenleiste findest du alle deine abgespeicherten Notizen..." + Environment.NewLine + Environment.NewLine +
                 "Falls du einen Kalender installiert hast, kannst du neue Notizen über das Lesezeichensymbol am Ende eines jeden Kalenderblattes erstellen.",
             });

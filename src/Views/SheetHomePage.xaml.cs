@@ -100,7 +100,7 @@ namespace DalneNia.Views
         protected override void OnSizeAllocated(double width, double height)
         {
             base.OnSizeAllocated(width, height);
-            SetSaveBoarders();
+            SetSafeBorders();
         }
 
         protected override void OnDisappearing()
@@ -123,11 +123,11 @@ namespace DalneNia.Views
             {
                 var today = DateTime.Now;
 
-                var lastCalc = DateTime.Parse(viewModel.CalendarDays.First().date);
+                var firstSheetDate = DateTime.Parse(viewModel.CalendarDays.First().date);
 
                 // Day and month are compared. The year is not, since a sheet carries its
                 // calendar's year.
-                if (today.Day != lastCalc.Day || today.Month != lastCalc.Month)
+                if (today.Day != firstSheetDate.Day || today.Month != firstSheetDate.Month)
                 {
                     await viewModel.ReloadCalendarDaysAsync();
                     AddSheets(isFirst);
@@ -462,7 +462,7 @@ namespace DalneNia.Views
             var commandNext = new Command(async () => await OpenSheetsPage(calendarDay.calendar, dateNext));
             var commandBefore = new Command(async () => await OpenSheetsPage(calendarDay.calendar, dateBefore));
 
-            var blackToGray = new Button
+            var buttonBefore = new Button
             {
                 Text = "vorheriger Tag",
                 Command = commandBefore,
@@ -472,9 +472,9 @@ namespace DalneNia.Views
 
             };
 
-            blackToGray.SetAppThemeColor(Button.TextColorProperty, Color.Black, (Color)Xamarin.Forms.Application.Current.Resources["GlobalColorAccent"]);
+            buttonBefore.SetAppThemeColor(Button.TextColorProperty, Color.Black, (Color)Xamarin.Forms.Application.Current.Resources["GlobalColorAccent"]);
 
-            var grayToBlack = new Button
+            var buttonNext = new Button
             {
                 Text = "nächster Tag",
                 Command = commandNext,
@@ -484,7 +484,7 @@ namespace DalneNia.Views
                 HorizontalOptions = LayoutOptions.FillAndExpand,
             };
 
-            grayToBlack.SetAppThemeColor(Button.TextColorProperty, Color.Black, (Color)Xamarin.Forms.Application.Current.Resources["GlobalColorAccent"]);
+            buttonNext.SetAppThemeColor(Button.TextColorProperty, Color.Black, (Color)Xamarin.Forms.Application.Current.Resources["GlobalColorAccent"]);
 
             var noteBtn = new Button
             {
@@ -494,23 +494,23 @@ namespace DalneNia.Views
                 WidthRequest = 20,
             };
 
-            var task = FunctionsService.GenerateCalendarDayNoteButton(calendarDay, Navigation, noteBtn, (Color)Xamarin.Forms.Application.Current.Resources["GlobalColorPrimary"]);
+            _ = FunctionsService.GenerateCalendarDayNoteButton(calendarDay, Navigation, noteBtn, (Color)Xamarin.Forms.Application.Current.Resources["GlobalColorPrimary"]);
 
             // Navigation stays within the calendar's year. On 1 January "previous" is disabled,
             // and on 31 December "next" is disabled. Both cases cannot apply to one date, hence
             // the else.
             if (dateBefore.Year != calendarDate.Year)
             {
-                blackToGray.IsEnabled = false;
+                buttonBefore.IsEnabled = false;
             }
             else if (dateNext.Year != calendarDate.Year)
             {
-                grayToBlack.IsEnabled = false;
+                buttonNext.IsEnabled = false;
             }
 
-            stack.Children.Add(blackToGray);
+            stack.Children.Add(buttonBefore);
             stack.Children.Add(noteBtn);
-            stack.Children.Add(grayToBlack);
+            stack.Children.Add(buttonNext);
 
             stackL.Children.Add(stack);
         }
@@ -604,15 +604,11 @@ namespace DalneNia.Views
             {
                 // Next(count) yields 0 to count−1, so the index is always valid for a non-empty
                 // set.
-                var randomUrl = calendar.imageSet[random.Next(calendar.imageSet.Count)].Url;
-
-                return randomUrl;
+                return calendar.imageSet[random.Next(calendar.imageSet.Count)].Url;
             }
             else
             {
-                var defaultRandomUrl = Constants.Default_ImageUrl;
-
-                return defaultRandomUrl;
+                return Constants.Default_ImageUrl;
             }
         }
 
@@ -621,7 +617,7 @@ namespace DalneNia.Views
         /// For example, left 44 and right 0 give 44 on both sides. Without side insets the padding
         /// is reset to 0.
         /// </summary>
-        public void SetSaveBoarders()
+        public void SetSafeBorders()
         {
             var safeInsets = new Thickness(0);
             // Reads the iOS-specific safe-area insets of this page.

@@ -30,9 +30,9 @@ namespace DalneNia.Views
             // must satisfy both.
             textTap.Tapped += async (sender, e) =>
             {
-                var f = (ContentView)sender;
-                var str = (string)f.BindingContext;
-                await FunctionsService.ShareMenu(null, str);
+                var view = (ContentView)sender;
+                var text = (string)view.BindingContext;
+                await FunctionsService.ShareMenu(null, text);
             };
 
             // Portrait padding; landscape adds 25 on each side, e.g. (25, 30, 25, 30).
@@ -64,15 +64,15 @@ namespace DalneNia.Views
                 DayNameSecond.Text = date.ToString("MMMM");
                 Year.Text = date.ToString("yyyy");
 
-                var v = UISheetGenerator.GetViewList(calendarItem, null);
+                var views = UISheetGenerator.GetViewList(calendarItem, null);
                 StackL.Children.Clear();
-                foreach (var item in v)
+                foreach (var item in views)
                 {
                     item.GestureRecognizers.Add(textTap);
                     StackL.Children.Add(item);
                 }
 
-                var y = FunctionsService.GenerateCalendarDayNoteButton(calendarItem, Navigation, noteButton, Color.White);
+                _ = FunctionsService.GenerateCalendarDayNoteButton(calendarItem, Navigation, noteButton, Color.White);
             }
         }
 
@@ -108,8 +108,8 @@ namespace DalneNia.Views
 
         async void Play_Clicked(object sender, EventArgs e)
         {
-            Button b = ((Button)sender);
-            b.RotateTo(((Button)sender).Rotation + 360, 1000, Easing.CubicInOut);
+            var button = (Button)sender;
+            button.RotateTo(button.Rotation + 360, 1000, Easing.CubicInOut);
             var calendarItem = (CalendarDay)BindingContext;
             var list = new List<CalendarDay>();
             list.Add(calendarItem);
@@ -128,7 +128,6 @@ namespace DalneNia.Views
 
         async void Share_Clicked(object sender, EventArgs e)
         {
-            Button b = ((Button)sender);
             var calendarItem = (CalendarDay)BindingContext;
             await FunctionsService.ShareMenu(calendarItem, null);
 

@@ -15,15 +15,15 @@ namespace DalneNia.Views.MyNotes
 	{
 		MyNotesPageDetailViewModel viewModel;
 
-		public MyNotesPageDetail(MyNotesPageDetailViewModel impViewModel = null)
+		public MyNotesPageDetail(MyNotesPageDetailViewModel pageViewModel = null)
 		{
 			InitializeComponent();
 
 			// Without a supplied view model, a new empty one is bound.
-			if (impViewModel == null)
+			if (pageViewModel == null)
                 BindingContext = viewModel = new MyNotesPageDetailViewModel();
             else
-                BindingContext = viewModel = impViewModel;
+                BindingContext = viewModel = pageViewModel;
 			Init();
 		}
 
@@ -51,12 +51,12 @@ namespace DalneNia.Views.MyNotes
 			// a modal NavigationPage), and only once across repeated appearances.
 			if (Parent?.Parent == Application.Current && !ToolbarItems.Any())
 			{
-				var item2 = new ToolbarItem
+				var doneItem = new ToolbarItem
 				{
 					Text = "Fertig",
 					Command = new Command(() => ToolbarItem_Clicked_Close(null, null))
 				};
-				ToolbarItems.Add(item2);
+				ToolbarItems.Add(doneItem);
 			}
 		}
 
