@@ -45,8 +45,7 @@ namespace DalneNia.CalendarHelper
             ProductPurchase productPurchase;
             // Any stored purchase row for the product counts as owned; without one the user is
             // sent to the kiosk and nothing is downloaded.
-            var check3 = await App.Database.GetFirstProductPurchaseAsync(calendar.product_id);
-            if ((productPurchase = check3) == null)
+            if ((productPurchase = await App.Database.GetFirstProductPurchaseAsync(calendar.product_id)) == null)
             {
                 await page.DisplayAlert("Kalender nicht installiert", "Leider haben Sie diesen Kalender noch nicht erworben. Bitte laden Sie den Kalender über den Kiosk-Button oben rechts in der Home-Ansicht herunter.", "OK");
                 return;

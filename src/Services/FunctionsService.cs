@@ -35,7 +35,7 @@ namespace DalneNia.Services
                 // Keeps the first 17 characters and appends "...", so a 40-character selection
                 // shows as its first 17 characters plus "..." in the sheet title; shorter text
                 // still gets the dots.
-                string trimmedSelText = string.Concat(new string(selText.Skip(0).Take(17).ToArray()), "...");
+                string trimmedSelText = string.Concat(new string(selText.Take(17).ToArray()), "...");
 
                 chosen = await Application.Current.MainPage.DisplayActionSheet($"\"{trimmedSelText}\"-Abschnitt als Zitat senden an:", "Abbrechen", null, "Text kopieren", "SMS senden", "E-Mail senden", "An eine App senden");
             }
@@ -127,8 +127,8 @@ namespace DalneNia.Services
                 // AudioSpeeds (default 1). An index stored outside that array would throw here.
                 await CrossMediaManager.Current.Play(mediaItems);
 
-                var spee = Preferences.Get(Constants.Sett_AudioSpeed, 1);
-                var selAudioSpeed = Constants.AudioSpeeds[spee];
+                var audioSpeedIndex = Preferences.Get(Constants.Sett_AudioSpeed, 1);
+                var selAudioSpeed = Constants.AudioSpeeds[audioSpeedIndex];
                 CrossMediaManager.Current.Speed = selAudioSpeed.Speed;
             }
             else
@@ -325,13 +325,13 @@ namespace DalneNia.Services
 
         public async static Task SaveCalendarDayNote(CalendarDay calendarDay, INavigation navigation)
         {
-            var calendDayNote = await App.Database.GetCalendarDayNote(calendarDay, true);
+            var calendarDayNote = await App.Database.GetCalendarDayNote(calendarDay, true);
 
             // With no stored note a new unsaved one is prepared. Its title is the day title with
             // all tags removed.
-            if (calendDayNote == null)
+            if (calendarDayNote == null)
             {
-                calendDayNote = new CalendarDayNote
+                calendarDayNote = new CalendarDayNote
                 {
                     calendar = calendarDay.calendar,
                     calendarDay_date = calendarDay.date,
@@ -340,12 +340,12 @@ namespace DalneNia.Services
 
                 if (!string.IsNullOrEmpty(calendarDay.title))
                 {
-                    calendDayNote.noteTitle = Regex.Replace(calendarDay.title, "<.*?>", string.Empty);
+                    calendarDayNote.noteTitle = Regex.Replace(calendarDay.title, "<.*?>", string.Empty);
                 }
             }
 
 
-            var myDayNotePageVM = new MyNotesPageDetailViewModel(calendDayNote);
+            var myDayNotePageVM = new MyNotesPageDetailViewModel(calendarDayNote);
             var myNotesPageDetail = new MyNotesPageDetail(myDayNotePageVM);
 
             var navpage = new NavigationPage(myNotesPageDetail)
@@ -362,13 +362,13 @@ namespace DalneNia.Services
         {
             // The false argument is passed through to the lookup; a found note colours the icon
             // with the accent colour.
-            var calendDayNote = await App.Database.GetCalendarDayNote(calendarDay, false);
+            var calendarDayNote = await App.Database.GetCalendarDayNote(calendarDay, false);
 
             button.FontFamily = UISheetGenerator.IconFont;
             button.Text = "\uF02E";
             button.BackgroundColor = Color.Transparent;
 
-            if (calendDayNote == null)
+            if (calendarDayNote == null)
             {
                 button.TextColor = defaultColor;
             }

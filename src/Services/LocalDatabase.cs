@@ -78,8 +78,8 @@ namespace DalneNia.Services
         public async Task<CalendarDay> GetCalendarDayAndChildrenWhereCalendarAsync(int calendar_id, DateTime date)
         {
             var dateString = date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-            var it = await database.GetAllWithChildrenAsync<CalendarDay>(i => i.date.Contains(dateString) && i.calendar_id.Equals(calendar_id));
-            return it.FirstOrDefault();
+            var calendarDays = await database.GetAllWithChildrenAsync<CalendarDay>(i => i.date.Contains(dateString) && i.calendar_id.Equals(calendar_id));
+            return calendarDays.FirstOrDefault();
         }
         public async Task<List<CalendarDay>> GetCalendarDayAndChildrenWhereCalendarWithStartAsync(int calendar_id, DateTime dateStart)
         {

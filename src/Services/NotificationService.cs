@@ -30,12 +30,12 @@ namespace DalneNia.Services
                 for (int i = 0; i < maxNumber; i++)
                 {
                     List<Models.CalendarDay> calendarDayList = await App.Database.GetCalendarDaysAndChildrenWhereDateWithYearAsync(dateStart);
-                    var calendarDay = calendarDayList.OrderBy(cal => cal.calendar.product.title);
-                    int dateStartInt = dateStart.DayOfYear;
+                    var calendarDays = calendarDayList.OrderBy(cal => cal.calendar.product.title);
+                    int notificationId = dateStart.DayOfYear;
 
-                    if (calendarDay != null && calendarDay.Any())
+                    if (calendarDays != null && calendarDays.Any())
                     {
-                        Models.CalendarDay calFirst = calendarDay.First();
+                        Models.CalendarDay calFirst = calendarDays.First();
                         // Header Text
                         String title = calFirst.calendar.product.title;
                         if (calFirst.title != null)
@@ -49,7 +49,7 @@ namespace DalneNia.Services
 
                         // Main Text
                         String text = Regex.Replace(calFirst.text ?? String.Empty, "<.*?>", " ").Trim();
-                        DependencyService.Get<ILocalNotification>().Show(title, text, "Tägliche Lese", dateStart, dateStartInt);
+                        DependencyService.Get<ILocalNotification>().Show(title, text, "Tägliche Lese", dateStart, notificationId);
                     }
                     dateStart = dateStart.AddDays(1);
                 }

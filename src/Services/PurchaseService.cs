@@ -40,7 +40,7 @@ namespace DalneNia.Services
                                     purchaseToken = purchase.PurchaseToken
                                 };
                                 await App.Database.DeleteAndInsertPurchaseAsync(product_purchase);
-                                var res = await CrossInAppBilling.Current.FinalizePurchaseAsync(purchase.TransactionIdentifier);
+                                await CrossInAppBilling.Current.FinalizePurchaseAsync(purchase.TransactionIdentifier);
                                 return true;
                             }
                             catch (Exception)

@@ -47,8 +47,6 @@ namespace DalneNia.Services
             try
 
             {
-                List<Calendar> oldCalendarsToUpdat = new List<Calendar>();
-
                 // Use the method from your data store to fetch the updated data
                 var onlCalendars = await DataStore.GetCalendarsWithProductsAsync();  // without childrens (calendarDays, ...)
                 var offCalendars = await App.Database.GetCalendarsWithChildrenAsync();

@@ -24,7 +24,7 @@ namespace DalneNia.TextHelper
             try {
                 // The arguments 30 and true are passed to ColorThief as given. Only the single
                 // returned color is used.
-                var color = (await CrossColorThief.Current.GetColor(imageSource, 30, true));
+                var color = await CrossColorThief.Current.GetColor(imageSource, 30, true);
                 // The same hue is forced to full saturation. Luminosity 0.23 gives a dark text
                 // color for the light theme and 0.8 gives a light one for the dark theme, so
                 // contrast holds in both.
@@ -89,23 +89,23 @@ namespace DalneNia.TextHelper
                         // The text before the current match is cut from the end of the previous
                         // match, so start is always the end of the last reference. When a match
                         // begins where the previous one ended, this span is empty but still added.
-                        var first = new Span { Text = formattedText.Spans[i].Text.Substring(start, index - start), Style = formattedText.Spans[i].Style, TextDecorations = formattedText.Spans[i].TextDecorations, TextColor = formattedText.Spans[i].TextColor, FontAttributes = formattedText.Spans[i].FontAttributes};
-                        newFormattedText.Spans.Add(first);
+                        var textBefore = new Span { Text = formattedText.Spans[i].Text.Substring(start, index - start), Style = formattedText.Spans[i].Style, TextDecorations = formattedText.Spans[i].TextDecorations, TextColor = formattedText.Spans[i].TextColor, FontAttributes = formattedText.Spans[i].FontAttributes};
+                        newFormattedText.Spans.Add(textBefore);
                         start = index + verse_match[j].Value.Length;
 
                         // The reference span takes the reference style instead of the source
                         // span's style and leaves out its text color, so the reference color
                         // shows. It keeps the decorations and the bold or italic attributes.
-                        var second = new Span { Text = verse_match[j].Value, Style = (Style)Application.Current.Resources["GlobalSpanSheetTextReference"], TextDecorations = formattedText.Spans[i].TextDecorations, FontAttributes = formattedText.Spans[i].FontAttributes };
-                        second.GestureRecognizers.Add(GetReferenceSpanAction(verse_match[j].Value));
-                        newFormattedText.Spans.Add(second);
+                        var referenceSpan = new Span { Text = verse_match[j].Value, Style = (Style)Application.Current.Resources["GlobalSpanSheetTextReference"], TextDecorations = formattedText.Spans[i].TextDecorations, FontAttributes = formattedText.Spans[i].FontAttributes };
+                        referenceSpan.GestureRecognizers.Add(GetReferenceSpanAction(verse_match[j].Value));
+                        newFormattedText.Spans.Add(referenceSpan);
 
                         // The tail after the last match is only added once, on the final
                         // iteration. Spans with no match skip this loop entirely and are copied
                         // through unchanged.
                         if (j == n - 1) {
-                            var third = new Span { Text = formattedText.Spans[i].Text.Substring(start, formattedText.Spans[i].Text.Length - start), Style = formattedText.Spans[i].Style, TextDecorations = formattedText.Spans[i].TextDecorations, TextColor = formattedText.Spans[i].TextColor, FontAttributes = formattedText.Spans[i].FontAttributes };
-                            newFormattedText.Spans.Add(third);
+                            var textAfter = new Span { Text = formattedText.Spans[i].Text.Substring(start, formattedText.Spans[i].Text.Length - start), Style = formattedText.Spans[i].Style, TextDecorations = formattedText.Spans[i].TextDecorations, TextColor = formattedText.Spans[i].TextColor, FontAttributes = formattedText.Spans[i].FontAttributes };
+                            newFormattedText.Spans.Add(textAfter);
                         }
                     }
                 }
@@ -307,8 +307,8 @@ namespace DalneNia.TextHelper
             return pViews;
         }
 
-        public static View GetSpaceView(int heigth) {
-            var contentView = new ContentView { Padding = new Thickness(DefaultPadding, heigth, DefaultPadding, 0), VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand };
+        public static View GetSpaceView(int height) {
+            var contentView = new ContentView { Padding = new Thickness(DefaultPadding, height, DefaultPadding, 0), VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand };
             return contentView;
         }
 
@@ -359,7 +359,7 @@ namespace DalneNia.TextHelper
 
             var label = new Label { VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center, LineBreakMode = LineBreakMode.WordWrap, FontAttributes = FontAttributes.Bold, FormattedText = fString };
 
-            var label2 = new Label { Opacity = 0.7, FontSize = 16, Text = "Vorschlag", TextColor = Xamarin.Forms.Color.White, Rotation = -90, MaxLines = 1, Margin = 0, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand };
+            var suggestionLabel = new Label { Opacity = 0.7, FontSize = 16, Text = "Vorschlag", TextColor = Xamarin.Forms.Color.White, Rotation = -90, MaxLines = 1, Margin = 0, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, VerticalOptions = LayoutOptions.FillAndExpand, HorizontalOptions = LayoutOptions.FillAndExpand };
 
             var iconView = new Grid { ColumnSpacing = 0, RowSpacing = 0, Margin = new Thickness(0, 0, 0, DefaultPadding - 5), Padding = 0, BackgroundColor = Xamarin.Forms.Color.Black, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.FillAndExpand };
 
@@ -373,7 +373,7 @@ namespace DalneNia.TextHelper
             iconView.Children.Add(label, 1, 0);
             // The rotated side label shares column 0 with the image. The actionView sits in the
             // right column.
-            iconView.Children.Add(label2, 0, 0);
+            iconView.Children.Add(suggestionLabel, 0, 0);
             iconView.Children.Add(actionView, 2, 0);
 
             return iconView;

@@ -73,8 +73,7 @@ namespace DalneNia.ViewModels
 
         private void OpenAppStore(object obj)
         {
-	        var url = string.Empty;
-            url = GetAppStoreURL();
+	        var url = GetAppStoreURL();
             Device.OpenUri(new Uri(url));
         }
 

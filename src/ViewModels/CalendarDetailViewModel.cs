@@ -29,8 +29,8 @@ namespace DalneNia.ViewModels
 
             try
             {
-                var calendarsEnum = await DataStore.GetCalendarDaysAsync(Calendar.id, limit);
-                calendarDays = calendarsEnum.ToList();
+                var calendarDaysEnum = await DataStore.GetCalendarDaysAsync(Calendar.id, limit);
+                calendarDays = calendarDaysEnum.ToList();
             }
             catch (Exception)
             {

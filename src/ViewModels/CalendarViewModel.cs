@@ -25,8 +25,8 @@ namespace DalneNia.ViewModels
 
         public async Task<System.Collections.Generic.List<CalendarDay>> GetCalendarDaysFromTodayAsync(DateTime startDate)
         {
-            var calendars = await App.Database.GetCalendarDayAndChildrenWhereCalendarWithStartAsync(Calendar.id, startDate);
-            return calendars;
+            var calendarDays = await App.Database.GetCalendarDayAndChildrenWhereCalendarWithStartAsync(Calendar.id, startDate);
+            return calendarDays;
         }
 
         /// <summary>
@@ -43,10 +43,10 @@ namespace DalneNia.ViewModels
             }
 
             // loade zweites Kalenderblatt
-            var start2Date = await App.Database.GetCalendarDayAndChildrenWhereCalendarAsync(Calendar.id, startDate.AddDays(1));
-            if (start2Date != null)
+            var secondItem = await App.Database.GetCalendarDayAndChildrenWhereCalendarAsync(Calendar.id, startDate.AddDays(1));
+            if (secondItem != null)
             {
-                CalendarDays.Add(start2Date);
+                CalendarDays.Add(secondItem);
             }
 
             // loade vorheriges Kalenderblatt
@@ -64,8 +64,7 @@ namespace DalneNia.ViewModels
         public async Task LoadAndAddCalendarDaysLeft(int cache)
         {
             var startDate = DateTime.Parse(CalendarDays.FirstOrDefault().date);
-            int i;
-            for (i = -1; i >= -cache; i--)
+            for (int i = -1; i >= -cache; i--)
             {
                 var day = startDate.AddDays(i);
                 var nextDay = await App.Database.GetCalendarDayAndChildrenWhereCalendarAsync(Calendar.id, day);
@@ -83,8 +82,7 @@ namespace DalneNia.ViewModels
         public async Task LoadAndAddCalendarDaysRight(int cache)
         {
             var startDate = DateTime.Parse(CalendarDays.LastOrDefault().date);
-            int i;
-            for (i = 1; i <= cache; i++)
+            for (int i = 1; i <= cache; i++)
             {
                 var day = startDate.AddDays(i);
                 var nextDay = await App.Database.GetCalendarDayAndChildrenWhereCalendarAsync(Calendar.id, day);

@@ -42,7 +42,7 @@ namespace DalneNia.ViewModels
 
             try
             {
-                var choosedIds = FunctionsService.GetHomeCalendarIds();
+                var chosenIds = FunctionsService.GetHomeCalendarIds();
 
                 var db_calendars_all = await App.Database.GetCalendarsWithChildrenAsync();
                 // Only calendars whose product has at least one stored purchase are listed; the
@@ -55,7 +55,7 @@ namespace DalneNia.ViewModels
                     NoCalendarsFound = false;
 
                     var item = db_calendars.ElementAt(0);
-                    item.isOnHome = choosedIds.Contains(item.id);
+                    item.isOnHome = chosenIds.Contains(item.id);
 
                     Calendars.Add(new CalendarGroup(item.year) { item });
                 }
@@ -68,7 +68,7 @@ namespace DalneNia.ViewModels
                 for (int i = 1; i < db_calendars.Count(); i++)
                 {
                     var item = db_calendars.ElementAt(i);
-                    item.isOnHome = choosedIds.Contains(item.id);
+                    item.isOnHome = chosenIds.Contains(item.id);
 
                     // Grouping relies on the descending year sort: a new group starts only when
                     // the year differs from the previous item, so equal years must be adjacent.

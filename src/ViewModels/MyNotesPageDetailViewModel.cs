@@ -35,7 +35,7 @@ namespace DalneNia.ViewModels
 
         public async Task DeleteNote()
         {
-            var result = await App.Database.DeleteCalendarDayNote(CalendarDayNote);
+            await App.Database.DeleteCalendarDayNote(CalendarDayNote);
         }
 
         /// <summary>

@@ -43,20 +43,20 @@ namespace DalneNia.ViewModels
             }
 
             // Offline-Modus
-            var calendarDaysFutureList = await App.Database.GetCalendarDaysAndChildrenWhereDateAsync(DateTime.Now);
+            var todaysCalendarDays = await App.Database.GetCalendarDaysAndChildrenWhereDateAsync(DateTime.Now);
 
             // With no home calendar chosen, sheets from every stored calendar are kept.
             var ids = FunctionsService.GetHomeCalendarIds();
             if (ids.Any())
             {
                 // only calendardays from selected calendars
-                calendarDaysFutureList = calendarDaysFutureList.Where(i => ids.Contains(i.calendar_id)).ToList();
+                todaysCalendarDays = todaysCalendarDays.Where(i => ids.Contains(i.calendar_id)).ToList();
             }
 
-            if (calendarDaysFutureList.Any())
+            if (todaysCalendarDays.Any())
             {
                 OnlineMode = false;
-                CalendarDays = SortCalendarDays(calendarDaysFutureList).Take(Constants.Max_CalendarsToShow).ToList();
+                CalendarDays = SortCalendarDays(todaysCalendarDays).Take(Constants.Max_CalendarsToShow).ToList();
             }
             else
             {
